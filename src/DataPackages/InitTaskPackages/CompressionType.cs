@@ -1,0 +1,11 @@
+namespace RSyncLib.DataPackages.InitTaskPackages
+{
+    /// <summary>
+    /// Sent as a single byte, with Uncompressed as zero.
+    /// </summary>
+    public enum CompressionType : byte
+    {
+        Uncompressed,
+        Deflect
+    }
+}
