@@ -11,6 +11,7 @@ namespace RSyncLib.Actions
     using RSyncLib.DataPackages;
     using RSyncLib.Events;
     using RSyncLib.Exceptions;
+    using DataReceivedEventArgs = RSyncLib.Events.DataReceivedEventArgs;
 
     /// <summary>
     /// Base for the Begin/End workers: runs a numbered phase machine driven by I/O callbacks and
@@ -420,10 +421,8 @@ namespace RSyncLib.Actions
                         // On termine la mise a jour du package cote receveur
                         //
                         case 5310:
-                            // After completion the code below still runs, so the length check and
-                            // another read still take place.
                             this.CompleteAction(null);
-                            break;
+                            return;
 
                         default:
                             throw new WrongPackageTypeException(rawPackage, "");

@@ -4,15 +4,15 @@ namespace RSyncLib.DataPackages.InitTaskPackages
     {
 
         /// <summary>
-        /// Public constructors always tag the package as DOWNLOAD_FILE.
+        /// Public constructors always tag the package as DownloadFilePackage.
         /// </summary>
         public DownloadFilePackage(RawPackage package)
-            : this(PackageTypes.DOWNLOAD_FILE, package)
+            : this(PackageTypes.DownloadFilePackage, package)
         {
         }
 
         public DownloadFilePackage(long fileId)
-            : this(PackageTypes.DOWNLOAD_FILE, fileId)
+            : this(PackageTypes.DownloadFilePackage, fileId)
         {
         }
 

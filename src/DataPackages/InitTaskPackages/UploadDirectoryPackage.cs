@@ -12,13 +12,13 @@ namespace RSyncLib.DataPackages.InitTaskPackages
 		}
 
 		/// <summary>
-		/// Directory uploads always pass CompressionType.NONE; callers cannot choose a compression
+		/// Directory uploads always pass CompressionType.Uncompressed; callers cannot choose a compression
 		/// type here.
 		/// </summary>
 		public UploadDirectoryPackage(PackageTypes type, string fileName, System.DateTime lastLocalModificationDate,
 			byte attributes, string localPath, string status, byte encryptionType)
 			: base(type, fileName, lastLocalModificationDate, attributes, localPath, status, encryptionType, CompressionType.
-																								NONE)
+																								Uncompressed)
 		{
 
 		}
