@@ -368,7 +368,7 @@ namespace RSyncLib.Actions
                         //
                         // On ecris dans le fichier en recuperant les donnees du fichier d'origine 
                         //
-                        case 5006:
+                        case (ushort)PackageTypes.CopyFileChunkPackage:
                             // Copy checks the size limit before writing; the running length is
                             // updated only after the data is written.
                             this.currentFileLength += this.Copy(new CopyFileChunkPackage(rawPackage));
@@ -377,7 +377,7 @@ namespace RSyncLib.Actions
                         //
                         // On ecris dans le fichier les données fournit par le package
                         //
-                        case 5007:
+                        case (ushort)PackageTypes.WriteFileChunkPackage:
                             {
                                 var writeFileChunk = new WriteFileChunkPackage(rawPackage);
                                 var filesize = this.Write(writeFileChunk);
@@ -399,7 +399,7 @@ namespace RSyncLib.Actions
                                 break;
                             }
 
-                        case 5680:
+                        case (ushort)PackageTypes.DeflatedWriteFileChunkPackage:
                             // Compressed chunks are refused unless the receiver opted in, so a
                             // peer cannot force decompression.
                             if (this.AllowCompression == false)
@@ -420,7 +420,7 @@ namespace RSyncLib.Actions
                         //
                         // On termine la mise a jour du package cote receveur
                         //
-                        case 5310:
+                        case (ushort)PackageTypes.CancelUploadPackage:
                             this.CompleteAction(null);
                             return;
 
