@@ -51,8 +51,7 @@ namespace RSyncLib
         {
             get
             {
-                Object asyncState = this.innerSyncObject;
-                return asyncState;
+                return this.innerSyncObject;
             }
         }
 
@@ -87,8 +86,7 @@ namespace RSyncLib
             {
                 // The callback is always queued to the thread pool, so no completion ever happens
                 // synchronously.
-                Boolean completedSynchronously = false;
-                return completedSynchronously;
+                return false;
             }
         }
 

@@ -27,27 +27,23 @@ namespace RSyncLib
         {
             get
             {
-                Stream result = this.baseStream;
-                return result;
+                return this.baseStream;
             }
         }
 
         public virtual RawPackage ReadPackage()
         {
-            RawPackage result = new RawPackage(this.baseStream);
-            return result;
+            return new RawPackage(this.baseStream);
         }
 
         public virtual IAsyncResult BeginReadPackage(AsyncCallback callback, object state)
         {
-            IAsyncResult result = RawPackage.BeginRead(this.baseStream, callback, state);
-            return result;
+            return RawPackage.BeginRead(this.baseStream, callback, state);
         }
 
         public virtual RawPackage EndReadPackage(IAsyncResult asyncResult)
         {
-            RawPackage result = RawPackage.EndBeginRead(asyncResult);
-            return result;
+            return RawPackage.EndBeginRead(asyncResult);
         }
 
         protected virtual void SendRawData(byte[] data)
@@ -63,8 +59,7 @@ namespace RSyncLib
         /// </summary>
         protected virtual IAsyncResult BeginSendRawData(byte[] data, AsyncCallback callback, object state)
         {
-            IAsyncResult result = this.baseStream.BeginWrite(data, 0, data.Length, callback, state);
-            return result;
+            return this.baseStream.BeginWrite(data, 0, data.Length, callback, state);
         }
 
         protected virtual void EndSendRawData(IAsyncResult asyncResult)
@@ -76,8 +71,7 @@ namespace RSyncLib
         {
             // BitConverter uses the machine's byte order, so the version takes two bytes, low byte
             // first on little-endian hosts; both ends must agree on the order.
-            IAsyncResult result = this.BeginSendRawData(BitConverter.GetBytes(protocolVersion), callback, state);
-            return result;
+            return this.BeginSendRawData(BitConverter.GetBytes(protocolVersion), callback, state);
         }
 
         public void SendProtocolVersion(ushort protocolVersion)
@@ -87,8 +81,7 @@ namespace RSyncLib
 
         public IAsyncResult BeginSendPackage(RawPackage package, AsyncCallback callback, object state)
         {
-            IAsyncResult result = this.BeginSendRawData(package.GetBytesToSend(), callback, state);
-            return result;
+            return this.BeginSendRawData(package.GetBytesToSend(), callback, state);
         }
 
         public void SendPackage(RawPackage package)
@@ -102,8 +95,7 @@ namespace RSyncLib
         /// </summary>
         public virtual IAsyncResult BeginSendPackage(DataPackage package, AsyncCallback callback, object state)
         {
-            IAsyncResult result = this.BeginSendPackage(package.GetRawPackage(), callback, state);
-            return result;
+            return this.BeginSendPackage(package.GetRawPackage(), callback, state);
         }
 
         /// <summary>
@@ -121,8 +113,7 @@ namespace RSyncLib
 
         public IAsyncResult BeginSendOk(AsyncCallback callback, object state)
         {
-            IAsyncResult result = this.BeginSendPackage(PackageOrientedStream.OkPackage, callback, state);
-            return result;
+            return this.BeginSendPackage(PackageOrientedStream.OkPackage, callback, state);
         }
 
         public void SendOk()
@@ -133,8 +124,7 @@ namespace RSyncLib
         public IAsyncResult BeginSendError(ErrorCodes code, Guid errorId, AsyncCallback callback, object state)
         {
             // A new package is built per call because each error carries its own code and id.
-            IAsyncResult result = this.BeginSendPackage(new ErrorInfoPackage(code, errorId), callback, state);
-            return result;
+            return this.BeginSendPackage(new ErrorInfoPackage(code, errorId), callback, state);
         }
 
         public void SendError(ErrorCodes code, Guid errorId)

@@ -154,8 +154,7 @@ namespace RSyncLib.Actions
 
         public virtual string PhaseToString(uint phase)
         {
-            var result = phase.ToString();
-            return result;
+            return phase.ToString();
         }
 
         protected void CompleteAction(Exception error)
@@ -191,9 +190,7 @@ namespace RSyncLib.Actions
         {
             get
             {
-                uint result;
-                result = this.currentPhase;
-                return result;
+                return this.currentPhase;
             }
         }
 
@@ -314,15 +311,13 @@ namespace RSyncLib.Actions
         {
             get
             {
-                var traceSource = this.traceSource;
-                return traceSource;
+                return this.traceSource;
             }
         }
 
         private Phase GetCurrentPhase()
         {
-            var result = (Phase)this.CurrentPhase;
-            return result;
+            return (Phase)this.CurrentPhase;
         }
 
         /// <summary>
@@ -516,8 +511,7 @@ namespace RSyncLib.Actions
             var chunkSize = (copyFileChunk.LastBlockIndex + 1L) * this.blockSize - offset;
             this.EnsureWithinMaxFileSize(chunkSize);
             Pump(this.oldStream, offset, chunkSize, this.outputStream);
-            var result = chunkSize;
-            return result;
+            return chunkSize;
         }
 
         private long Write(WriteFileChunkPackage writeFileChunk)
@@ -552,8 +546,7 @@ namespace RSyncLib.Actions
                 throw new IOException("incorrect size fikesize processed");
             }
 
-            var writeResult = result;
-            return writeResult;
+            return result;
         }
 
         /// <summary>
@@ -671,9 +664,7 @@ namespace RSyncLib.Actions
 
         public override string PhaseToString(uint phase)
         {
-            var phase1 = (Phase)phase;
-            var result = phase1.ToString();
-            return result;
+            return ((Phase)phase).ToString();
         }
     }
 }

@@ -36,8 +36,7 @@ namespace RSyncLib.Actions
             // Run sends the checksums at once, so this call blocks until they are sent, and only
             // the later reads are asynchronous.
             worker.Run();
-            var iAsyncResult = (IAsyncResult)worker;
-            return iAsyncResult;
+            return worker;
         }
 
         /// <summary>
@@ -51,8 +50,7 @@ namespace RSyncLib.Actions
         /// <returns>iasyncresutl</returns>
         public IAsyncResult BeginReceive(Stream targetStream, Stream sourceStream, PackageOrientedStream communicationStream, AsyncCallback callback, object state)
         {
-            var result0 = this.BeginReceive(targetStream, sourceStream, communicationStream, callback, state, null);
-            return result0;
+            return this.BeginReceive(targetStream, sourceStream, communicationStream, callback, state, null);
         }
 
         /// <summary>

@@ -25,8 +25,7 @@ namespace RSyncLib.Actions
             // otherwise the receive fails.
             worker.CompressPackages = this.Compress;
             worker.Run();
-            var iAsyncResult = (IAsyncResult)worker;
-            return iAsyncResult;
+            return worker;
         }
 
         /// <summary>
@@ -56,8 +55,7 @@ namespace RSyncLib.Actions
                 throw worker.Error;
             }
 
-            var md5 = worker.Md5;
-            return md5;
+            return worker.Md5;
         }
     }
 }

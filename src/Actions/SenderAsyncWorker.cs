@@ -84,8 +84,7 @@ namespace RSyncLib.Actions
         {
             get
             {
-                var traceSource = this.traceSource;
-                return traceSource;
+                return this.traceSource;
             }
         }
 
@@ -251,8 +250,7 @@ namespace RSyncLib.Actions
             }
 
             var hash = strongHash.ComputeHash(buffer, offset, this.blockSize);
-            var result = sameWeakHash.Find(hashData => hashData.StrongHash.AsSpan().SequenceEqual(hash));
-            return result;
+            return sameWeakHash.Find(hashData => hashData.StrongHash.AsSpan().SequenceEqual(hash));
         }
 
         /// <summary>
@@ -282,8 +280,7 @@ namespace RSyncLib.Actions
 
         public override string PhaseToString(uint phase)
         {
-            var result = ((Phase)phase).ToString();
-            return result;
+            return ((Phase)phase).ToString();
         }
     }
 }

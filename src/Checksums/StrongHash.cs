@@ -12,14 +12,12 @@ namespace RSyncLib.Checksums
 
         public byte[] ComputeHash(byte[] data)
         {
-            var result = this.ComputeHash(data, 0, data.Length);
-            return result;
+            return this.ComputeHash(data, 0, data.Length);
         }
 
         public byte[] ComputeHash(byte[] data, int offset, int count)
         {
-            var result = this.md5.ComputeHash(data, offset, count);
-            return result;
+            return this.md5.ComputeHash(data, offset, count);
         }
 
         public void Dispose()

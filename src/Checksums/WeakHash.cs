@@ -8,8 +8,7 @@ namespace RSyncLib.Checksums
     {
         public static uint ComputeHash(byte[] data)
         {
-            var result = WeakHash.ComputeHash(data, 0, data.Length);
-            return result;
+            return WeakHash.ComputeHash(data, 0, data.Length);
         }
 
         public static uint ComputeHash(byte[] data, int offset, int count)
