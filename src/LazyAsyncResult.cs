@@ -11,7 +11,7 @@ namespace RSyncLib
     /// </summary>
     internal class LazyAsyncResult : IAsyncResult
     {
-        private readonly object innerSyncObject;
+        private readonly object innerAsyncState;
         private readonly AsyncCallback innerCallback;
 
         /// <summary>
@@ -33,9 +33,7 @@ namespace RSyncLib
         /// <param name="asyncState">Async State<see cref="object" />.</param>
         public LazyAsyncResult(AsyncCallback asyncCallback, Object asyncState)
         {
-            // The field is named as a sync object but only carries the caller's async state back
-            // through AsyncState.
-            this.innerSyncObject = asyncState;
+            this.innerAsyncState = asyncState;
             this.innerCallback = asyncCallback;
         }
 
@@ -51,7 +49,7 @@ namespace RSyncLib
         {
             get
             {
-                return this.innerSyncObject;
+                return this.innerAsyncState;
             }
         }
 

@@ -612,7 +612,7 @@ namespace RSyncLib.Actions
 
         private delegate Stream StreamTransform(Stream stream);
 
-        private long Pump(Stream inputStream, long offset, long chunkSize, Stream ouputStream, StreamTransform function, bool leaveOpened)
+        private long Pump(Stream inputStream, long offset, long chunkSize, Stream outputStream, StreamTransform function, bool closeStream)
         {
             // Seeks only when needed, so streams already in place are not forced to seek.
             if (inputStream.Position != offset)
@@ -632,7 +632,7 @@ namespace RSyncLib.Actions
             // short source ends the loop early and is caught below.
             while ((bytesRead = stream.Read(localBuffer, 0, (int)Math.Min(localBuffer.Length, remainingBytes))) != 0)
             {
-                ouputStream.Write(localBuffer, 0, bytesRead);
+                outputStream.Write(localBuffer, 0, bytesRead);
                 result += bytesRead;
                 remainingBytes -= bytesRead;
             }
@@ -650,10 +650,10 @@ namespace RSyncLib.Actions
                 throw new IOException(String.Format("returned value {0} different from expected {1} : to correct", remainingBytes, chunkSize));
             }
 
-            ouputStream.Flush();
+            outputStream.Flush();
             // Only a stream made by the transform is closed; identity copies must keep the
             // caller's streams open.
-            if (leaveOpened)
+            if (closeStream)
             {
                 stream.Close();
                 stream.Dispose();
