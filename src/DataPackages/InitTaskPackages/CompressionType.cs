@@ -6,6 +6,6 @@ namespace RSyncLib.DataPackages.InitTaskPackages
     public enum CompressionType : byte
     {
         Uncompressed,
-        Deflect
+        Deflate
     }
 }
