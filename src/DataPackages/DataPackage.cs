@@ -68,8 +68,7 @@ namespace RSyncLib.DataPackages
         /// </summary>
         protected static BinaryReader GetReader(RawPackage package)
         {
-            var reader = new BinaryReader(new MemoryStream(package.Data));
-            return reader;
+            return new BinaryReader(new MemoryStream(package.Data));
         }
     }
 }
